@@ -9,7 +9,6 @@ using System.Xml.Schema;
 using System.Reflection;
 using System.Security;
 using System.Windows;
-using WPFCEEClient;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using taltaVel.ExceptionHandler;
