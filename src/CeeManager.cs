@@ -51,17 +51,23 @@ namespace taltaVel.CeeWriter
         public static CeeManager GetInstance()
         {
             // Lazy singleton. The first call also builds the shared CTrackElementWriter, which in
-            // turn creates a CeementWriter and starts its worker thread. Monitor.Exit is not in a
-            // finally block, so an exception thrown during construction keeps the lock held.
+            // turn creates a CeementWriter and starts its worker thread. Monitor.Exit is in a
+            // finally block, so an exception thrown during construction releases the lock.
             Monitor.Enter(SHARED_ACCESS);
-            if (instance == null)
+            try
             {
+                if (instance == null)
+                {
 
-                instance = new CeeManager();
-                ObjTrackElmntWriter = new CTrackElementWriter();
-               
+                    instance = new CeeManager();
+                    ObjTrackElmntWriter = new CTrackElementWriter();
+                   
+                }
             }
-            Monitor.Exit(SHARED_ACCESS);
+            finally
+            {
+                Monitor.Exit(SHARED_ACCESS);
+            }
             return instance;
         }
 
@@ -197,19 +203,15 @@ namespace taltaVel.CeeWriter
         {
             DateTime currentDT = DateTime.Now;
             DateTime queryDT = ObjTrackElmntWriter.NextDateSessUpdate;
-            // Renews only when today is the day NextDateSessUpdate pointed to, checking both the
-            // day of the year and the year. A day that was skipped is never matched, so the
-            // session goes on until a matching day comes.
-            if (queryDT.DayOfYear == currentDT.DayOfYear)
+            // Renews once the day NextDateSessUpdate pointed to has come, so a day that was
+            // skipped renews on the next check.
+            if (queryDT.Date <= currentDT.Date)
             {
-                if (ObjTrackElmntWriter.NextDateSessUpdate.Year == currentDT.Year)
-                {
-                    ObjTrackElmntWriter.SessionID = Guid.NewGuid();
-                    ObjTrackElmntWriter.NextDateSessUpdate = currentDT.AddDays(1);
-                    // Sub-session numbering restarts along with the new SessionID.
-                    mainFrameSubSessionID = 1;
-                    return true;
-                }
+                ObjTrackElmntWriter.SessionID = Guid.NewGuid();
+                ObjTrackElmntWriter.NextDateSessUpdate = currentDT.AddDays(1);
+                // Sub-session numbering restarts along with the new SessionID.
+                mainFrameSubSessionID = 1;
+                return true;
             }
             return false;
         }
@@ -225,7 +227,7 @@ namespace taltaVel.CeeWriter
             if (rkey != null)
             {
                 sCeePath = rkey.GetValue("CeePath") as string;
-
+                rkey.Close();
             }
 
             return sCeePath;
@@ -240,16 +242,27 @@ namespace taltaVel.CeeWriter
         {
             Guid returnID = Guid.Empty;
             RegistryKey rkey = null;
-            // The key is opened for writing because a missing or malformed AppID is replaced by a
-            // new GUID and saved. If the key is absent, Guid.Empty is returned.
-            rkey = Registry.LocalMachine.OpenSubKey(@"Software\MellaDor\Setup Manager", true);
+            // The key is opened for reading, so a user without write access to it still gets the
+            // AppID. A missing or malformed AppID is replaced by a new GUID, which is saved where
+            // the user may write it. If the key is absent, Guid.Empty is returned.
+            rkey = Registry.LocalMachine.OpenSubKey(@"Software\MellaDor\Setup Manager");
             if (rkey != null)
             {
                 string checkWinAppID = rkey.GetValue("AppID") as string;
                 if (string.IsNullOrEmpty(checkWinAppID) || !IsValidGUID(checkWinAppID))
                 {
                     returnID = Guid.NewGuid();
-                    rkey.SetValue("AppID", returnID);
+                    try
+                    {
+                        using (RegistryKey writeKey = Registry.LocalMachine.OpenSubKey(@"Software\MellaDor\Setup Manager", true))
+                        {
+                            writeKey.SetValue("AppID", returnID);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.GetLogHandler().LogInfo("Ceement CheckApplicationID could not save the AppID", ex);
+                    }
                 }
                 else
                 {
@@ -293,9 +306,11 @@ namespace taltaVel.CeeWriter
             // A negative NextElementSeq (as on a first run) also schedules the first transfer
             // CeeIntervalInHour from now.
             if (m_cfg.NextElementSeq < 0)
+            {
                 m_cfg.NextTransferTime = DateTime.Now.AddHours(m_cfg.CeeIntervalInHour);
-            // The sequence restarts at 1 every time a writer is constructed.
-            m_cfg.NextElementSeq = 1;
+                // The sequence starts at 1 on a first run; later runs continue from the saved one.
+                m_cfg.NextElementSeq = 1;
+            }
             m_cfg.Save();
             m_ceeElementBuffer = new CeeElementBuffer();
             m_countable_ceeElementBuffer = new CeeElementBuffer_Countable();
@@ -497,7 +512,10 @@ namespace taltaVel.CeeWriter
                     // example, 5 minutes gives 5 * 60 * 1000 = 300000 ms. The lock is held from
                     // here until the finally block, so writers are blocked while the tmp file is
                     // being rewritten.
-                    Monitor.Wait(SHARED_ACCESS, (int)(m_cfg.WriteIntervalInMin * 60 * 1000));
+                    // The flag is checked under the lock, so a stop that came before the Wait is
+                    // not waited out.
+                    if (!m_stopWorkerThread)
+                        Monitor.Wait(SHARED_ACCESS, (int)(m_cfg.WriteIntervalInMin * 60 * 1000));
 
                     // Transfer branch, taken on first boot or once NextTransferTime has passed.
                     // The whole tmp log plus both buffers become ceeLog for sending, and the tmp

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -52,6 +53,21 @@ namespace taltaVel.CeeWriter.Tests
                 Registry.LocalMachine.DeleteSubKey(SetupManagerKey, false);
                 Assert.Equal(Guid.Empty, manager.ApplicationID);
             }
+        }
+
+        [Fact]
+        public void GetInstanceReleasesItsLockWhenTheWriterCannotBeBuilt()
+        {
+            // The writer needs WPF, which is not here, so building it throws on this thread.
+            Assert.ThrowsAny<Exception>(() => CeeManager.GetInstance());
+
+            CeeManager other = null;
+            Thread caller = new Thread(() => other = CeeManager.GetInstance());
+            caller.IsBackground = true;
+            caller.Start();
+
+            Assert.True(caller.Join(5000));
+            Assert.NotNull(other);
         }
 
         [Fact]
