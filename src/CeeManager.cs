@@ -243,8 +243,8 @@ namespace taltaVel.CeeWriter
             Guid returnID = Guid.Empty;
             RegistryKey rkey = null;
             // The key is opened for reading, so a user without write access to it still gets the
-            // AppID. A missing or malformed AppID is replaced by a new GUID, which is saved where
-            // the user may write it. If the key is absent, Guid.Empty is returned.
+            // AppID. A missing or malformed AppID is replaced by a new GUID, which is saved when
+            // the user may write the key. If the key is absent, Guid.Empty is returned.
             rkey = Registry.LocalMachine.OpenSubKey(@"Software\MellaDor\Setup Manager");
             if (rkey != null)
             {
