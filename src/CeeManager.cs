@@ -24,7 +24,7 @@ namespace taltaVel.CeeWriter
         private static CeeConfig m_cfg = CeeConfig.Default;
         private static string SHARED_ACCESS = "CeeManagerLock";
         private static CeeManager instance = null;
-        private static CTrackElementWriter ObjTrackElmntWriter;
+        private static CTrackElementWriter m_trackElementWriter;
 
         private ushort MainFrameSubSessionID
         {
@@ -60,7 +60,7 @@ namespace taltaVel.CeeWriter
                 {
 
                     instance = new CeeManager();
-                    ObjTrackElmntWriter = new CTrackElementWriter();
+                    m_trackElementWriter = new CTrackElementWriter();
                    
                 }
             }
@@ -179,11 +179,11 @@ namespace taltaVel.CeeWriter
         {
             if (isAppending)
             {
-                ObjTrackElmntWriter.CreateTrackingRecord(this, trackInfo, true);
+                m_trackElementWriter.CreateTrackingRecord(this, trackInfo, true);
             }
             else
             {
-                ObjTrackElmntWriter.CreateTrackingRecord(this, trackInfo);
+                m_trackElementWriter.CreateTrackingRecord(this, trackInfo);
             }
         }
         private string feature = null;
@@ -202,13 +202,13 @@ namespace taltaVel.CeeWriter
         public bool RenewCeementSession()
         {
             DateTime currentDT = DateTime.Now;
-            DateTime queryDT = ObjTrackElmntWriter.NextDateSessUpdate;
+            DateTime queryDT = m_trackElementWriter.NextDateSessUpdate;
             // Renews once the day NextDateSessUpdate pointed to has come, so a day that was
             // skipped renews on the next check.
             if (queryDT.Date <= currentDT.Date)
             {
-                ObjTrackElmntWriter.SessionID = Guid.NewGuid();
-                ObjTrackElmntWriter.NextDateSessUpdate = currentDT.AddDays(1);
+                m_trackElementWriter.SessionID = Guid.NewGuid();
+                m_trackElementWriter.NextDateSessUpdate = currentDT.AddDays(1);
                 // Sub-session numbering restarts along with the new SessionID.
                 mainFrameSubSessionID = 1;
                 return true;
@@ -616,7 +616,7 @@ namespace taltaVel.CeeWriter
                     }
                     // Runs on every wake-up while the lock is still held, so the sequence reset it
                     // may do cannot interleave with writers.
-                    RoutinSessionCheck();
+                    RoutineSessionCheck();
                 }
                 finally
                 {
@@ -677,7 +677,7 @@ namespace taltaVel.CeeWriter
             }
         }
 
-        private void RoutinSessionCheck()
+        private void RoutineSessionCheck()
         {
             DateTime time = DateTime.Now;
             DateTime uptime = new DateTime();
@@ -843,27 +843,27 @@ namespace taltaVel.CeeWriter
                 // from the first byte.
                 bufMem.Seek(0, System.IO.SeekOrigin.Begin);
 
-                StreamWriter CEEWriter = null;
-                StreamReader CEEReader = null;
+                StreamWriter ceeWriter = null;
+                StreamReader ceeReader = null;
 
                 try
                 {
-                    CEEWriter = new StreamWriter(ceeLogPath + @"\" + cRC32Code + ".cee");
-                    CEEReader = new StreamReader(bufMem);
-                    string CEELine = null;
-                    while ((CEELine = CEEReader.ReadLine()) != null)
-                        CEEWriter.WriteLine(CEELine);
+                    ceeWriter = new StreamWriter(ceeLogPath + @"\" + cRC32Code + ".cee");
+                    ceeReader = new StreamReader(bufMem);
+                    string ceeLine = null;
+                    while ((ceeLine = ceeReader.ReadLine()) != null)
+                        ceeWriter.WriteLine(ceeLine);
 
                     Logger.GetLogHandler().LogInfo("Create *.cee file  : path - " + ceeLogPath + @"\" + cRC32Code + ".cee ");
-                    CEEWriter.Close();
+                    ceeWriter.Close();
                 }
                 finally
                 {
-                    if (CEEWriter != null)
+                    if (ceeWriter != null)
                     {
                         try
                         {
-                            CEEWriter.Close();
+                            ceeWriter.Close();
                         }
                         catch (Exception ex)
                         {
@@ -894,9 +894,9 @@ namespace taltaVel.CeeWriter
         {
             ceeStreamWriter.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 
-            string l;
-            while ((l = ceeLogReader.ReadLine()) != null)
-                ceeStreamWriter.WriteLine(l);
+            string line;
+            while ((line = ceeLogReader.ReadLine()) != null)
+                ceeStreamWriter.WriteLine(line);
             ceeStreamWriter.Flush();
         }
 
@@ -927,14 +927,14 @@ namespace taltaVel.CeeWriter
         {
             get
             {
-                return NextSessionUpdateTime;
+                return nextDateSessUpdate;
             }
             set
             {
-                NextSessionUpdateTime = value;
+                nextDateSessUpdate = value;
             }
         }
-        private DateTime NextSessionUpdateTime = DateTime.Now.AddDays(1);
+        private DateTime nextDateSessUpdate = DateTime.Now.AddDays(1);
 
         private CeementWriter objCeeWriter;
         /// <summary>

@@ -69,7 +69,7 @@ namespace taltaVel.CeeWriter
         }
 
         // Recordclicking info into TouchPoint
-        private static void RecordTouchPointInfo(string launchPointText, string subFeature)
+        private static void RecordTouchPointInfo(string touchPointText, string subFeature)
         {
             // A new element is built for every click, and the shared manager gets its Feature and
             // SubFeature set just before tracking. Both are stored on the manager, so they must be
@@ -83,7 +83,7 @@ namespace taltaVel.CeeWriter
             element.Action = ActionType.Click;
             element.TrackTimestamp = DateTime.Now;
             element.ElementType = typeof(Window).Name;
-            element.KeyValuePairs.Add("L2 Left Pane Text", launchPointText);
+            element.KeyValuePairs.Add("L2 Left Pane Text", touchPointText);
 
             ceeManager.Feature = "MainFrame";
             if (string.IsNullOrEmpty(subFeature))

@@ -74,7 +74,7 @@ namespace taltaVel.CeeWriter.Tests
         public void SessionRenewsOnceOnTheDayItIsDue()
         {
             CTrackElementWriter trackWriter = (CTrackElementWriter)FormatterServices.GetUninitializedObject(typeof(CTrackElementWriter));
-            typeof(CeeManager).GetField("ObjTrackElmntWriter", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, trackWriter);
+            typeof(CeeManager).GetField("m_trackElementWriter", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, trackWriter);
             Guid session = Guid.NewGuid();
             trackWriter.SessionID = session;
             trackWriter.NextDateSessUpdate = DateTime.Now;
