@@ -66,10 +66,8 @@ namespace taltaVel.CeeWriter
 
         public int MyValueHashCode(string name, string type, string action, string feature)
         {
-            string tmpVal = "";
-
             // Fill with defined values.
-            tmpVal = _DUMMY_GUID_1;
+            string tmpVal = _DUMMY_GUID_1;
             if (name != null)
             {
                 tmpVal += name;
@@ -153,7 +151,7 @@ namespace taltaVel.CeeWriter
                 AttributeElement att = new AttributeElement("ActionCount", element1.ActionCount.ToString());
                 element1.addAtt(att);
 
-                elements.Add(i as Element);
+                elements.Add(element1);
             }
 
             Element[] e = elements.ToArray();

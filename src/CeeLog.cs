@@ -113,7 +113,6 @@ namespace taltaVel.CeeWriter
                 {
                     return;
                 }
-                Element[] array = (Element[])value;
                 if (this.m_elementList == null)
                 {
                     this.m_elementList = new List<Element>();
@@ -123,7 +122,7 @@ namespace taltaVel.CeeWriter
                     this.m_elementList.Clear();
                 }
 
-                foreach (Element item in array)
+                foreach (Element item in value)
                 {
                     this.m_elementList.Add(item);
                 }
@@ -190,7 +189,6 @@ namespace taltaVel.CeeWriter
                 {
                     return;
                 }
-                AttributeElement[] array = (AttributeElement[])value;
                 if (this.m_attList == null)
                 {
                     this.m_attList = new List<AttributeElement>();
@@ -200,7 +198,7 @@ namespace taltaVel.CeeWriter
                     this.m_attList.Clear();
                 }
 
-                foreach (AttributeElement item in array)
+                foreach (AttributeElement item in value)
                 {
                     this.m_attList.Add(item);
                 }
@@ -342,7 +340,6 @@ namespace taltaVel.CeeWriter
                 {
                     return;
                 }
-                AttributeElement[] array = (AttributeElement[])value;
                 if (this.m_attList == null)
                 {
                     this.m_attList = new List<AttributeElement>();
@@ -352,7 +349,7 @@ namespace taltaVel.CeeWriter
                     this.m_attList.Clear();
                 }
 
-                foreach (AttributeElement item in array)
+                foreach (AttributeElement item in value)
                 {
                     this.m_attList.Add(item);
                 }

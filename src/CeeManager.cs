@@ -115,11 +115,6 @@ namespace taltaVel.CeeWriter
             {
                 Logger.GetLogHandler().LogInfo("Error Occured while launching Ceement", ex);
             }
-            finally
-            {
-                ceeStartInfo = null;
-                ceeProcess = null;
-            }
         }
 
         /// <summary>
@@ -515,7 +510,7 @@ namespace taltaVel.CeeWriter
                     // The flag is checked under the lock, so a stop that came before the Wait is
                     // not waited out.
                     if (!m_stopWorkerThread)
-                        Monitor.Wait(SHARED_ACCESS, (int)(m_cfg.WriteIntervalInMin * 60 * 1000));
+                        Monitor.Wait(SHARED_ACCESS, m_cfg.WriteIntervalInMin * 60 * 1000);
 
                     // Transfer branch, taken on first boot or once NextTransferTime has passed.
                     // The whole tmp log plus both buffers become ceeLog for sending, and the tmp
@@ -680,15 +675,13 @@ namespace taltaVel.CeeWriter
         private void RoutineSessionCheck()
         {
             DateTime time = DateTime.Now;
-            DateTime uptime = new DateTime();
-            uptime = time.Date;
+            DateTime uptime = time.Date;
             ICeementManager cm;
             // True only during the first WriteIntervalInMin minutes after midnight, so one wake-up
             // per day falls into this window. For example, with a 5 minute interval a wake-up at
             // 00:03 qualifies and one at 00:07 does not.
             if ((DateTime.Now.AddMinutes((-1 * m_cfg.WriteIntervalInMin)) < uptime) && (DateTime.Now > uptime))
             {
-                cm = null;
                 cm = CeeManager.GetInstance();
                 if (cm != null)
                 {
@@ -878,8 +871,7 @@ namespace taltaVel.CeeWriter
         private MemoryStream serializeCeeLog(CeeLog ceeLog)
         {
 
-            MemoryStream ms = null;
-            ms = new System.IO.MemoryStream();
+            MemoryStream ms = new MemoryStream();
 
             XmlSerializer ceeLogSerializer = new XmlSerializer(typeof(CeeLog));
             XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
@@ -958,7 +950,7 @@ namespace taltaVel.CeeWriter
             NameValueCollection sessiontracker = new NameValueCollection();
             // Every record carries the current SessionID, which RenewCeementSession replaces once
             // a day.
-            sessiontracker.Add(TypeTrackInfo.SessionID.ToString(), ((Guid)SessionID).ToString());
+            sessiontracker.Add(TypeTrackInfo.SessionID.ToString(), SessionID.ToString());
             if (!String.IsNullOrEmpty(ceetracker.Feature))
             {
                 sessiontracker.Add(TypeTrackInfo.Feature.ToString(), ceetracker.Feature);

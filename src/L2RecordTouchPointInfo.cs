@@ -29,8 +29,8 @@ namespace taltaVel.CeeWriter
                 if (null != ceeElement && !string.IsNullOrEmpty(ceeElement.InnerXml))
                 {
                     // Use regular expression to extract comment brace around Head label.
-                    Regex regex = new Regex(string.Format(
-                        "<Header[^>]*>(.*?)</Header>"),
+                    Regex regex = new Regex(
+                        "<Header[^>]*>(.*?)</Header>",
                         RegexOptions.Singleline | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
                     // InnerXml is matched, not InnerText, because the label is kept inside an XML
@@ -204,8 +204,8 @@ namespace taltaVel.CeeWriter
                 // The pattern requires a '>' inside the comment before the captured part. A plain
                 // comment such as "<!--Label-->" with no '>' in it does not match, and falls
                 // through to the split below.
-                Regex regex = new Regex(string.Format(
-                    "<!--[^>]*>(.*?)-->"),
+                Regex regex = new Regex(
+                    "<!--[^>]*>(.*?)-->",
                     RegexOptions.Singleline | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
                 // The parent's InnerXml is searched because the comment is a sibling of the

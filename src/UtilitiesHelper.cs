@@ -60,8 +60,7 @@ namespace taltaVel.CeeWriter
                 Assembly executingAssembly = System.Reflection.Assembly.GetEntryAssembly();
                 Version ver = executingAssembly.GetName().Version;
                 // Only major and minor are kept, so version 1.0.1015.1 gives "1.0".
-                string CeeAppVersion = ver.Major + "." + ver.Minor;
-                return CeeAppVersion;
+                return ver.Major + "." + ver.Minor;
             }
         }
 
