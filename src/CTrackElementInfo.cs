@@ -4,8 +4,8 @@ using System.Collections.Specialized;
 namespace taltaVel.CeeWriter
 {
     /// <summary>
-    /// Touchpoint is the element, here for TouchPointTracking 
-    /// So rename the Element to CTrackElementInfo
+    /// One tracked touch point: the element's name and type, the action, the touch point, the
+    /// time and any extra key/value pairs.
     /// </summary>
     public class CTrackElementInfo
     {
@@ -43,7 +43,7 @@ namespace taltaVel.CeeWriter
             set { m_ElementName = value; }
         }
 
-        // ElementTyoe
+        // ElementType
         public string ElementType
         {
             get { return m_ElementType; }
